@@ -1,0 +1,1 @@
+public unsafe delegate void Server_Found_Delegate(void* pServerInfo);

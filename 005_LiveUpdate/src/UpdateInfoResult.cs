@@ -1,0 +1,8 @@
+namespace LiveUpdate
+{
+    public class UpdateInfoResult
+    {
+        public string UpdateInfoJson { get; set; }
+        public bool IsSuccess { get; set; }
+    }
+}

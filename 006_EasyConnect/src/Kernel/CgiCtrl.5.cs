@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Security.AccessControl;
+using BaseCGI;
+using System.Web.Script.Serialization;
+using ASTComAPI;
+
+namespace EasyConnect.Kernel
+{
+    public partial class CgiCtrl : BaseCGI.BaseCGI
+    {
+        public long WakeupWowDevice(WowInfo info)
+        {
+            string WebSite = "https://wow.orbweb.me/wow/";
+
+            CGIResult resp = new CGIResult();
+
+            foreach (WowDeviceInfo device in info.DeviceList)
+            {
+                string url = WebSite;
+
+                string alive = device.WOW_Alive;
+                string pattern =  device.WOW_Pattern;
+                string jstring = "{ " + "\"ka\" : \"" + alive + "\", " + "\"wup\" : \"" + pattern + "\" }";
+
+                var body = new StringContent(jstring);
+
+                resp = base.Send_Request("PUT", url, body, "");
+                if (CGIErrorCode.OK != resp.ErrorCode)
+                {
+                    if (CGIErrorCode.NOK == resp.ErrorCode)
+                    {
+                        HttpResponseMessage info_json = resp.Information as HttpResponseMessage;
+                        switch (info_json.StatusCode)
+                        {
+                            case HttpStatusCode.BadRequest:
+                                break;
+                            case HttpStatusCode.NotFound:
+                                break;
+                        }
+                    }
+                }
+            }
+            return (long)resp.ErrorCode;
+        }
+
+        public long GetTreeList(string node, ref List<NasFileInfo> folderList)
+        {
+            string Parm = "/portal/apis/fileExplorer/fileExplorer.cgi?act=file_list";
+            string Param = string.Format("sid={0}", base.SID);
+
+            if (node == "")
+            {
+                Param += string.Format("&path={0}", "share_folders");
+                Param += string.Format("&showhome={0}", "true");
+            }
+            else
+            {
+                Param += string.Format("&path={0}", node);
+            }
+            CGIResult resp = base.Send_Request(base.WebSite, Parm, Param, (FileStream)null);
+            if (CGIErrorCode.OK == resp.ErrorCode)
+            {
+                folderList.Clear();
+                dynamic data = resp.JsonData["data"];
+                int i = 0;
+                while(data.Count > i)
+                {
+
+                    if (Convert.ToInt32(data[i]["is_dir"]) == 1)
+                    {
+                        string name = Convert.ToString(data[i]["filename"]);
+                        string path = Convert.ToString(data[i]["file_path"]);
+
+                        NasFileInfo fileInfo = new NasFileInfo();
+                        fileInfo.Name = name;
+                        fileInfo.Path = path;
+                        fileInfo.Type = NasFileInfo.PathType.Folder;
+
+                        folderList.Add(fileInfo);
+                    }
+                    i++;
+                }   
+            }
+
+            return (long)resp.ErrorCode;
+        }
+    }
+}
