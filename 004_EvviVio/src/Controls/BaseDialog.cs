@@ -1,4 +1,4 @@
-using PELNELINComAPI;
+using ASTComAPI;
 using EvviVio.MVVM.ViewModels;
 using System;
 using System.ComponentModel;
