@@ -32,7 +32,7 @@ namespace EasyConnect.Kernel
 
             postdata += string.Format("&port_list={0}", strPortList);
             BaseCGI.CGIResult result = Send_Request(this.WebSite, url, postdata, null);
-            long res = (int)BaseCGI.CGIErrorCode.ERROR_NOERROR;
+            long res = (int)BaseCGI.CGIErrorCode.SUCCESS;
             if (result.ErrorCode != 0){
                 res = (int)result.ErrorCode;
             }
@@ -57,7 +57,7 @@ namespace EasyConnect.Kernel
                 result = Send_Request(this.WebSite, url, postdata, null);
             }
 
-            if (BaseCGI.CGIErrorCode.ERROR_NOERROR == result.ErrorCode)
+            if (BaseCGI.CGIErrorCode.SUCCESS == result.ErrorCode)
             {
                 //获取服务列表
                 var services = TryGetValue(result.JsonData, "services_list");

@@ -10,7 +10,7 @@ namespace EasyConnect.Kernel
     /// 用于执行和控制器上通过CGI传递数据的操作
     /// 2018.7.4 新增获取Http端口和Https端口
     /// </summary>
-    public class CgiCtrl : BaseCGI.BaseCGI
+    public partial class CgiCtrl : BaseCGI.BaseCGI
     {
         /// <summary>
         /// 获取设备相关信息接口
@@ -53,7 +53,7 @@ namespace EasyConnect.Kernel
 
             var cgiret = new CGIResult(returndata);
 
-            if (cgiret.ErrorCode == CGIErrorCode.AST_OK)
+            if (cgiret.ErrorCode == CGIErrorCode.SUCCESS)
             {
                 dynamic infos = this.TryGetValue(cgiret.JsonData, "infos");
                 dynamic p2pData = this.TryGetValue(cgiret.JsonData, "p2p_client_infos");

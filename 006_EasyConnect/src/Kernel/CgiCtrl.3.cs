@@ -14,7 +14,7 @@ namespace EasyConnect.Kernel
             strParam += string.Format("&tab={0}", "wow");
 
             CGIResult ret = this.Send_Request(this.WebSite, strPath, strParam);
-            if (CGIErrorCode.OK_CGI_ERR == ret.ErrorCode)
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 info.CanWOW = true;
                 info.Username = Convert.ToString(TryGetValue(ret.JsonData, "username", ""));
@@ -41,7 +41,7 @@ namespace EasyConnect.Kernel
             CGIResult ret = this.Send_Request("POST", strPath, formUrlEncodedContent,"");
             
 
-            if (CGIErrorCode.OK_CGI_ERR == ret.ErrorCode)
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 
                 info.User = Convert.ToString(TryGetValue(ret.JsonData, "user", ""));

@@ -21,7 +21,7 @@ namespace EasyConnect.Kernel
             var str_auth = Convert.ToBase64String(byte_auth);
 
             CGIResult cgi_retult = Send_Request("GET", url, null, str_auth);
-            if (CGIErrorCode.OK == cgi_retult.ErrorCode)
+            if (CGIErrorCode.SUCCESS == cgi_retult.ErrorCode)
             {
                 var device_list = TryGetValue(cgi_retult.JsonData, "devices");
 

@@ -30,9 +30,9 @@ namespace EasyConnect.Kernel
                 var body = new StringContent(jstring);
 
                 resp = base.Send_Request("PUT", url, body, "");
-                if (CGIErrorCode.OK != resp.ErrorCode)
+                if (CGIErrorCode.SUCCESS != resp.ErrorCode)
                 {
-                    if (CGIErrorCode.NOK == resp.ErrorCode)
+                    if (CGIErrorCode.HTTP_CLIENT_ERROR == resp.ErrorCode)
                     {
                         HttpResponseMessage info_json = resp.Information as HttpResponseMessage;
                         switch (info_json.StatusCode)
@@ -63,7 +63,7 @@ namespace EasyConnect.Kernel
                 Param += string.Format("&path={0}", node);
             }
             CGIResult resp = base.Send_Request(base.WebSite, Parm, Param, (FileStream)null);
-            if (CGIErrorCode.OK == resp.ErrorCode)
+            if (CGIErrorCode.SUCCESS == resp.ErrorCode)
             {
                 folderList.Clear();
                 dynamic data = resp.JsonData["data"];
@@ -79,7 +79,7 @@ namespace EasyConnect.Kernel
                         NasFileInfo fileInfo = new NasFileInfo();
                         fileInfo.Name = name;
                         fileInfo.Path = path;
-                        fileInfo.Type = NasFileInfo.PathType.Folder;
+                        fileInfo.Type = PathType.Folder;
 
                         folderList.Add(fileInfo);
                     }

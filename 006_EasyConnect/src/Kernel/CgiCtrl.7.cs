@@ -14,7 +14,7 @@ namespace EasyConnect.Kernel
             const string uri = @"/portal/apis/settings/ezrouter.cgi?act=list_service";
             string param = string.Format("sid={0}", SID);
             CGIResult ret = base.Send_Request(WebSite, uri, param, null);
-            if (CGIErrorCode.SUCCESS_CODE == ret.ErrorCode)
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 #region 解析数据
                 dynamic jsonData = ret.JsonData;

@@ -10,7 +10,7 @@ namespace EasyConnect.Kernel
             RegisterNasResponse response = new RegisterNasResponse();
             BaseCGI.CGIResult result = new BaseCGI.CGIResult(json);
 
-            if (result.ErrorCode == BaseCGI.CGIErrorCode.SU_SUCCESS)
+            if (result.ErrorCode == BaseCGI.CGIErrorCode.SUCCESS)
             {
                 response.Successed = true;
                 response.P2PType = Convert.ToInt32(TryGetValue(result.JsonData, "p2p_type", 0));
