@@ -27,9 +27,9 @@ namespace LiveUpdate
 
         private void On_Download_Completed(object sender, DownloadVM.DownloadEventArgs e)
         {
-            if (e.Result == ActionResult.Success)
+            if (e.Result == DownloadVMResult.Success)
             {
-                this.Execute_Close(ButtonResult.Ok);
+                this.Execute_Close(ButtonResult.OK);
             }
             else
             {

@@ -39,6 +39,8 @@ namespace LiveUpdate
     public string NewestLink { get; set; }
     // 最新的Note
     public string NewestNote { get; set; }
+    // 程式名稱 (App 的 -name)，更新資訊依此查詢
+    public string AppName { get; set; }
 
     // 註冊檔的根目錄
     public const string REG_KEY_PATH = @"Software\DALTANIA\LiveUpdate";
@@ -111,7 +113,7 @@ namespace LiveUpdate
 
     #region Callback and Handler
 
-    private async void DoDownloadUpdateInfo(object sender, DoWorkEventArgs e)
+    private void DoDownloadUpdateInfo(object sender, DoWorkEventArgs e)
     {
       // 建立網路需求
       string _appUpdate = Get_Server_Path();
@@ -146,8 +148,8 @@ namespace LiveUpdate
             }
 
             char[] chrBuf = new char[1024];
-            rx = await _sr.ReadAsync(chrBuf, 0, 1024);
-            _appUpdateJson += new string(chrBuf);
+            rx = _sr.Read(chrBuf, 0, 1024);
+            _appUpdateJson += new string(chrBuf, 0, (int)rx);
             Progress += (rx / _response.ContentLength) * 100;
           } while (0 < rx);
 
@@ -200,7 +202,7 @@ namespace LiveUpdate
       {
         {
           var jsonObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(_ur.UpdateInfoJson);
-          object app = TryGetValue(jsonObject, (Application.Current as App).argName);
+          object app = TryGetValue(jsonObject, AppName);
           NewestVer = Convert.ToString(TryGetValue(app, "version"));
           NewestLink = Convert.ToString(TryGetValue(app, "link"));
 
