@@ -26,6 +26,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
 var app = builder.Build();
 NasLogin.Map(app);
 NasFiles.Map(app);
+LiveUpdateServer.Map(app);
 app.Run();
 
 /// <summary>
