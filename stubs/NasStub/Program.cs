@@ -27,6 +27,13 @@ var app = builder.Build();
 NasLogin.Map(app);
 NasFiles.Map(app);
 LiveUpdateServer.Map(app);
+NasFileExplorer.Map(app);
+NasSftp.Map(app);
+NasEzRouter.Map(app);
+NasCloudId.Map(app);
+NasWow.Map(app);
+CloudIdLookup.Map(app);
+Orbweb.Map(app);
 app.Run();
 
 /// <summary>
