@@ -630,7 +630,7 @@ namespace  EasyConnect
         int     retRemotePort = 0;
         AdmVM.SFtpStatus status = parentVM.CheckSFTP(  ref retRemotePort );
 
-        if ( status == AdmVM.SFtpStatus.Ready )
+        if ( status == AdmVM.SFtpStatus.OK )
           {
           vm.RemotePort = retRemotePort;
           result = Wizard.Show( this, new UI.Wizard.Page_MapDrive ( parentVM, vm, null ), false );
