@@ -35,8 +35,10 @@ static class LiveUpdateServer
                     };
                 }
             }
-            // As bytes, so the answer carries its Content-Length (DownloadVM reckons its progress from it).
-            return Results.Bytes(System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(apps), "application/json");
+            // As UTF-8 bytes, notes in any language unescaped, so the answer carries its Content-Length (DownloadVM
+            // reckons its progress from it).
+            var options = new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.Create(System.Text.Unicode.UnicodeRanges.All) };
+            return Results.Bytes(System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(apps, options), "application/json");
         });
         app.MapGet("/liveupdate/{name}/{version}/{file}", (string name, string version, string file) =>
         {
