@@ -7,7 +7,7 @@ using System.Windows.Media;
 using ASTUIWidget.Wizards;
 using EasyConnect.ViewModel;
 using Utility;
-using Action = Utility.Action;
+using Action = EasyConnect.UI.Wizard.WizardDataKey;
 
 namespace EasyConnect.UI.Wizard
 {
@@ -205,8 +205,8 @@ namespace EasyConnect.UI.Wizard
 
     private void On_PwdBox_Pwd_Unloaded(object sender, RoutedEventArgs e)
     {
-      // The password box is not bound, so on unload the view model gets back the last password
-      // that passed LoginADM, or the one the page opened with.
+      // On unload the view model gets back the last password that passed LoginADM, or the one
+      // the page opened with, whatever the bound password box last held.
       this._vm.Password = _tempPW;
     }
 		private void On_CKB_RememberPW_CheckChanged(object sender, RoutedEventArgs e)
