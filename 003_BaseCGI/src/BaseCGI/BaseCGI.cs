@@ -349,7 +349,7 @@ namespace BaseCGI
                                     break;
                                 }
 
-                                if ((currentCount = fileStream.Read(buffer, 0, buffer.Length)) <= 0)
+                                if ((currentCount = fileStream.Read(buffer, 0, Math.Min(buffer.Length, bufferSize - allSend))) <= 0)
                                 {
                                     break;
                                 }
@@ -418,7 +418,7 @@ namespace BaseCGI
                                     break;
                                 }
 
-                                if ((currentCount = fileStream.Read(buffer, 0, buffer.Length)) <= 0)
+                                if ((currentCount = fileStream.Read(buffer, 0, Math.Min(buffer.Length, bufferSize - allSend))) <= 0)
                                 {
                                     break;
                                 }
