@@ -1,4 +1,3 @@
-using System.Net;
 using Utility;
 using Xunit;
 
@@ -6,10 +5,25 @@ namespace Tests
 {
     public class UtilityTests
     {
-        [Fact]
-        public void IsInSubnet_sanity()
+        [Theory]
+        [InlineData("127.0.0.5", true)]     // loopback's own subnet, 127.0.0.0/8
+        [InlineData("203.0.113.7", false)]  // no interface here is on TEST-NET-3
+        [InlineData("nasapi.example", false)]
+        public void IsInSubnet_tells_a_local_address(string ip, bool expected)
         {
-            Assert.True(true);
+            Assert.Equal(expected, IPAddressExtensions.IsInSubnet(ip));
+        }
+
+        [Theory]
+        [InlineData("zh-CN", "简体中文")]
+        [InlineData("zh-TW", "繁體中文")]
+        [InlineData("fr-FR", "Français")]   // native name, title-cased, region cut off
+        public void LanguageData_display_names(string name, string expected)
+        {
+            var data = new LanguageData(name);
+            // The cut before "(" leaves the space in front of it.
+            Assert.Equal(expected, data.DisplayName.TrimEnd());
+            Assert.Equal(name, data.Name);
         }
     }
 }
