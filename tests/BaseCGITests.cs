@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     [Collection("stub")]
-    public class BaseCGITests
+    public class BaseCGITests : IClassFixture<StubFixture>
     {
         private const string LoginCgi = "/portal/apis/login.cgi?act=login";
         private readonly StubFixture _stub;

@@ -13,7 +13,7 @@ namespace Tests
     /// (the NAS "stubnas", account admin/admin1234). Nothing here touches WPF.
     /// </summary>
     [Collection("stub")]
-    public class EasyConnectTests
+    public class EasyConnectTests : IClassFixture<StubFixture>
     {
         private readonly StubFixture _fixture;
 
@@ -107,6 +107,11 @@ namespace Tests
         public void WakeupWowDevice_powers_the_NAS_on_through_its_Orbweb_account()
         {
             Assert.False(NewAdm().WakeupWowDevice());
+            var cgi = new CgiCtrl();
+            var info = new WowInfo();
+            Assert.Equal(0, cgi.LoginWowOrbweb("nasowner", "orbweb1234", ref info));
+            Assert.Equal(0, cgi.GetWowDevices(ref info));
+            Assert.Equal(WowDeviceState.PowerOff, info.DeviceList.Single(d => d.PK == "STUBNAS-0001").DeviceState);
 
             var adm = NewAdm();
             Assert.True(adm.StartConnect());
@@ -114,8 +119,7 @@ namespace Tests
             Assert.True(adm.WowNeedReTryConnect);
             adm.StopConnect();
 
-            var cgi = new CgiCtrl();
-            var info = new WowInfo();
+            info = new WowInfo();
             Assert.Equal(0, cgi.LoginWowOrbweb("nasowner", "orbweb1234", ref info));
             Assert.Equal(0, cgi.GetWowDevices(ref info));
             Assert.Equal(WowDeviceState.PowerOn, info.DeviceList.Single(d => d.PK == "STUBNAS-0001").DeviceState);

@@ -12,7 +12,7 @@ namespace Tests
     /// (the NAS is "stubnas") and the Orbweb wake-up service.
     /// </summary>
     [Collection("stub")]
-    public class KernelTests
+    public class KernelTests : IClassFixture<StubFixture>
     {
         private readonly StubFixture _fixture;
 

@@ -12,7 +12,7 @@ namespace Tests
     /// LiveUpdate's DownloadVM against the stand-in's update server, in the order MainWindow uses it.
     /// </summary>
     [Collection("stub")]
-    public class LiveUpdateTests : IDisposable
+    public class LiveUpdateTests : IClassFixture<StubFixture>, IDisposable
     {
         private const string AppName = "EZ Connect";
         private readonly string _folder;

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the stand-in (stubs/NasStub) once for all tests, on its own NAS folder, and stops it at the end.
+    /// Starts the stand-in (stubs/NasStub) for one test class, on its own NAS folder and state, and stops it at the end.
     /// </summary>
     public sealed class StubFixture : IDisposable
     {
@@ -55,8 +55,11 @@ namespace Tests
         }
     }
 
+    /// <summary>
+    /// The classes that start the stand-in run one after another: it listens on fixed ports.
+    /// </summary>
     [CollectionDefinition("stub")]
-    public class StubCollection : ICollectionFixture<StubFixture>
+    public class StubCollection
     {
     }
 }
