@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using BaseCGI;
 using Xunit;
 
@@ -48,7 +49,8 @@ namespace Tests
             Assert.NotEmpty(cgi.Passport);
 
             Assert.Equal((long)CGIErrorCode.SUCCESS, cgi.Logout());
-            Assert.Equal((long)CGIErrorCode.SESSION_TIMEOUT, cgi.Logout());
+            Assert.False(cgi.IsLogin);
+            Assert.Equal(-1, cgi.Logout());
         }
 
         [Fact]
@@ -94,6 +96,32 @@ namespace Tests
             cgi = new BaseCGI.BaseCGI();
             Assert.Equal((long)CGIErrorCode.SUCCESS, cgi.LoginByPassport("http://localhost:" + StubFixture.HttpPort, "admin", passport));
             Assert.Equal(StubFixture.Site, cgi.WebSite);
+        }
+
+        [Fact]
+        public void Login_does_not_follow_a_redirect_to_its_own_site()
+        {
+            // A site that answers a log-in with a redirect to a page of its own (a relative location).
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:18081/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        context.Response.StatusCode = 302;
+                        context.Response.RedirectLocation = "/portal/index.html";
+                        context.Response.Close();
+                    }
+                });
+
+                var cgi = new BaseCGI.BaseCGI();
+                Assert.Equal((long)CGIErrorCode.HTTP_CLIENT_ERROR, cgi.Login("http://127.0.0.1:18081", "admin", "admin1234"));
+                Assert.Equal((long)CGIErrorCode.HTTP_CLIENT_ERROR, cgi.LoginByPassport("http://127.0.0.1:18081", "admin", "passport"));
+                Assert.False(cgi.IsLogin);
+            }
         }
 
         #endregion
@@ -249,6 +277,29 @@ namespace Tests
                 Assert.NotEmpty(progress);
                 Assert.All(progress, p => Assert.InRange(p, 0, 100));
             }
+
+            // A file the NAS does not have fails.
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Assert.Equal(CGIErrorCode.NETWORK_ERROR, cgi.Send_DownloadFile_Request(StubFixture.Site, "/files/missing.bin", missing).ErrorCode);
+        }
+
+        [Fact]
+        public void Transfers_run_without_a_progress_handler()
+        {
+            byte[] data = Data(3000);
+            string local = LocalFile(data);
+            var cgi = new BaseCGI.BaseCGI();
+
+            Assert.Equal(CGIErrorCode.SUCCESS, cgi.Send_UploadFile_Request(StubFixture.Site, "/files/quiet.bin?offset=0", local, 0, data.Length).ErrorCode);
+            using (var stream = File.OpenRead(local))
+            {
+                Assert.Equal(CGIErrorCode.SUCCESS, cgi.Send_UploadFile_Request2(StubFixture.Site, "/files/quiet2.bin?offset=0", stream, local, 0, data.Length).ErrorCode);
+            }
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(_stub.Root, "quiet2.bin")));
+
+            string back = Path.GetTempFileName();
+            Assert.Equal(CGIErrorCode.SUCCESS, cgi.Send_DownloadFile_Request(StubFixture.Site, "/files/quiet.bin", back, 0, data.Length).ErrorCode);
+            Assert.Equal(data, File.ReadAllBytes(back));
         }
 
         [Fact]

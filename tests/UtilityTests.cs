@@ -9,6 +9,7 @@ namespace Tests
         [InlineData("127.0.0.5", true)]     // loopback's own subnet, 127.0.0.0/8
         [InlineData("203.0.113.7", false)]  // no interface here is on TEST-NET-3
         [InlineData("nasapi.example", false)]
+        [InlineData("::1", false)]          // an IPv6 address is on no IPv4 subnet
         public void IsInSubnet_tells_a_local_address(string ip, bool expected)
         {
             Assert.Equal(expected, IPAddressExtensions.IsInSubnet(ip));

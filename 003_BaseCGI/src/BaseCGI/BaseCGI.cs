@@ -20,6 +20,7 @@ namespace BaseCGI
         private CookieContainer _cookieContainer = new CookieContainer();
         private CancellationTokenSource _cancelTokenSource;
         private bool _sendDownloadFileRequestCompleted;
+        private Exception _sendDownloadFileRequestError;
         
         public delegate void ProgressChangeMethod(double progress);
         public delegate void ProgressInfoChangeMethod(ProgressInfo info);
@@ -359,7 +360,8 @@ namespace BaseCGI
                                 pInfo.BytesSent = currentCount;
                                 allSend += currentCount;
                                 
-                                OnUploadFileProgress(pInfo);
+                                if (OnUploadFileProgress != null)
+                                    OnUploadFileProgress(pInfo);
                             }
                         }
                     }
@@ -428,7 +430,8 @@ namespace BaseCGI
                                 pInfo.BytesSent = currentCount;
                                 allSend += currentCount;
 
-                                OnUploadFileProgress(pInfo);
+                                if (OnUploadFileProgress != null)
+                                    OnUploadFileProgress(pInfo);
                             }
                     }
                 }
@@ -557,7 +560,8 @@ namespace BaseCGI
                         pInfo.BytesReceived = currentCount;
                         allReceiv += currentCount;
 
-                        OnDownloadFileProgress(pInfo);
+                        if (OnDownloadFileProgress != null)
+                            OnDownloadFileProgress(pInfo);
                     }
 
                     stream.Flush();
@@ -602,13 +606,18 @@ namespace BaseCGI
                 System.Threading.SpinWait.SpinUntil(() => _sendDownloadFileRequestCompleted);
             }
 
+            if (_sendDownloadFileRequestError != null)
+            {
+                ret = new CGIResult(_sendDownloadFileRequestError);
+            }
+
             return ret;
         }
 
         public long Login(string strSite, string strUser, string strPwd, bool twoStepAuth = false, string strCode = "", bool isStay = false)
         {
             string strPath2 = "/portal/apis/login.cgi?act=login";
-            string strParam = string.Format("account={0}&password={1}&two-step-auth={2}&stay={3}", strUser, Uri.EscapeDataString(strPwd), twoStepAuth.ToString(), isStay.ToString());
+            string strParam = string.Format("account={0}&password={1}&two-step-auth={2}&stay={3}", Uri.EscapeDataString(strUser), Uri.EscapeDataString(strPwd), twoStepAuth.ToString(), isStay.ToString());
 
             if (twoStepAuth == true && strCode != "")
                 strParam = strParam + string.Format("&verifycode={0}", strCode);
@@ -634,8 +643,14 @@ namespace BaseCGI
                     int iStatusCode = (int)response.StatusCode;
                     if (iStatusCode >= 300 && iStatusCode <= 399)
                     {
-                        string strUrl = response.Headers.Location.Scheme + "://" + response.Headers.Location.Authority;
-                        return Login(strUrl, strUser, strPwd, twoStepAuth, strCode, isStay);
+                        // A relative location is taken against this site; a redirect to this same site is not followed.
+                        Uri site = new Uri(strSite);
+                        Uri location = new Uri(site, response.Headers.Location);
+                        if (Uri.Compare(location, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
+                        {
+                            string strUrl = location.Scheme + "://" + location.Authority;
+                            return Login(strUrl, strUser, strPwd, twoStepAuth, strCode, isStay);
+                        }
                     }
                 }
             } else
@@ -651,7 +666,7 @@ namespace BaseCGI
         {
             string strPath2 = "/portal/apis/login.cgi?act=login";
             bool twoStepAuth = false;
-            string strParam = string.Format("account={0}&passport={1}&two-step-auth={2}", strUser, Uri.EscapeDataString(passport), twoStepAuth.ToString().ToLower());
+            string strParam = string.Format("account={0}&passport={1}&two-step-auth={2}", Uri.EscapeDataString(strUser), Uri.EscapeDataString(passport), twoStepAuth.ToString().ToLower());
 
             CGIResult obj = Send_Request(strSite, strPath2, strParam);
 
@@ -674,9 +689,15 @@ namespace BaseCGI
 
                     if(iStatusCode >= 300 && iStatusCode <= 399)
                     {
-                        string strUrl = response.Headers.Location.Scheme + "://" + response.Headers.Location.Authority;
-                        
-                        return LoginByPassport(strUrl, strUser, passport);
+                        // A relative location is taken against this site; a redirect to this same site is not followed.
+                        Uri site = new Uri(strSite);
+                        Uri location = new Uri(site, response.Headers.Location);
+                        if (Uri.Compare(location, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
+                        {
+                            string strUrl = location.Scheme + "://" + location.Authority;
+
+                            return LoginByPassport(strUrl, strUser, passport);
+                        }
                     }
                     
                 }
@@ -702,6 +723,10 @@ namespace BaseCGI
             
 
             CGIResult obj = Send_Request(WebSite, strPath2, strParam);
+            if (CGIErrorCode.SUCCESS == obj.ErrorCode)
+            {
+                SID = null;
+            }
 
             return (long)obj.ErrorCode;
         }
@@ -735,10 +760,10 @@ namespace BaseCGI
             }
         }
         
-        // Remote Certificate Validation Callback
+        // Remote Certificate Validation Callback: only a certificate that the system trusts for the host
         bool CheckValidationResult(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         // Get Caller's Method Name
@@ -798,6 +823,7 @@ namespace BaseCGI
 
         private void On_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            _sendDownloadFileRequestError = e.Error;
             _sendDownloadFileRequestCompleted = true;
         }
     }

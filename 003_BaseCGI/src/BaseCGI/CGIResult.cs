@@ -28,6 +28,7 @@ namespace BaseCGI
         public CGIResult(string strJson)
         {
             this.JsonText = strJson;
+            AdmErrorCode = int.MinValue;
             try
             {
                 this.JsonData = JsonConvert.DeserializeObject<Dictionary<string, object>>(strJson);
@@ -36,6 +37,13 @@ namespace BaseCGI
             {
                 ErrorCode = CGIErrorCode.EMPTY_RESULT;
                 this.Information = e;
+                return;
+            }
+
+            // An empty body or the literal null gives no data.
+            if (JsonData == null)
+            {
+                ErrorCode = CGIErrorCode.EMPTY_RESULT;
                 return;
             }
 

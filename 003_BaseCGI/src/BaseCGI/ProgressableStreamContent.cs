@@ -33,8 +33,7 @@ namespace BaseCGI
                     Double totalSent = 0;
                     while ((read = _content.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        if (_cancelToken.IsCancellationRequested)
-                            break;
+                        _cancelToken.ThrowIfCancellationRequested();
                         stream.Write(buffer, 0, read);
                         totalSent += read;
                         if (OnProgress != null)

@@ -9,7 +9,7 @@ namespace BaseCGI
     public class WebClientWithResponse : WebClient
     {
         public byte[] Response { get; private set; }
-        public int Timeout { get; set; }
+        public int Timeout { get; set; } = 120000;
 
         protected override WebResponse GetWebResponse(WebRequest request)
         {
@@ -31,7 +31,7 @@ namespace BaseCGI
         protected override WebRequest GetWebRequest(Uri uri)
         {
             WebRequest w = base.GetWebRequest(uri);
-            w.Timeout = 120000; // milliseconds
+            w.Timeout = Timeout; // milliseconds
             return w;
         }
     }

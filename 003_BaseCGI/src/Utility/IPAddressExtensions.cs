@@ -30,7 +30,7 @@ namespace Utility
 
         public static bool IsInSubnet(string targetIp)
         {
-            if (IPAddress.TryParse(targetIp, out System.Net.IPAddress targetIpConv))
+            if (IPAddress.TryParse(targetIp, out System.Net.IPAddress targetIpConv) && targetIpConv.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
                     for (int i = 0; i < nic.GetIPProperties().UnicastAddresses.Count; i++)

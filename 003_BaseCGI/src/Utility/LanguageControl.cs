@@ -46,6 +46,7 @@ namespace Utility
                 regLang = System.Globalization.CultureInfo.CurrentCulture.Name;
 
             CurrentLanguage = GetLangData(regLang);
+            AddLanguage(CurrentLanguage.Name);
         }
 
         /// <summary>
@@ -153,15 +154,19 @@ namespace Utility
         {               
             // CreateSubKey opens the key if it exists, so the "lang" value is overwritten in
             // place.
-            RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath);
-            lm_current_user.SetValue("lang", str);         
+            using (RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath))
+            {
+                lm_current_user.SetValue("lang", str);
+            }
         }
 
         private string GetRegLang()
         {
             string lang;
-            RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath);                 
-            lang = (string)lm_current_user.GetValue("lang");
+            using (RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath))
+            {
+                lang = (string)lm_current_user.GetValue("lang");
+            }
             return lang;
         }
 

@@ -122,6 +122,7 @@ namespace Utility
         private Thread _tLogProcess;
         private Queue<LogMsgVM> _logQueue;
         private bool _bDispose;
+        private readonly object _lockFile = new object();
         public enum MessageType
         {
             Unknown = 0,
@@ -187,7 +188,7 @@ namespace Utility
         {
             // Line breaks are stripped so each message stays on a single line and the three-line
             // records stay aligned.
-            LogMsgVM msgVM = new LogMsgVM(DateTime.Now, type, msg.Replace("\r\n", ""));
+            LogMsgVM msgVM = new LogMsgVM(DateTime.Now, type, msg.Replace("\r", "").Replace("\n", ""));
 
             _lockQ.EnterWriteLock();
             _logQueue.Enqueue(msgVM);
@@ -265,15 +266,19 @@ namespace Utility
         public void Clear()
         {
             _msgCollection.Clear();
-            StreamWriter sw = new StreamWriter(_logFilePath);
-            sw.Close();
+            lock (_lockFile)
+            {
+                StreamWriter sw = new StreamWriter(_logFilePath);
+                sw.Close();
+            }
         }
 
         public MessageType ParseType(string msgType)
         {
-            if (msgType == LanguageControl.GetString("str_info"))
+            // The English labels are what the writer puts in the file when the resources are missing.
+            if (msgType == LanguageControl.GetString("str_info") || msgType == "Information")
                 return MessageType.Information;
-            else if (msgType == LanguageControl.GetString("str_error"))
+            else if (msgType == LanguageControl.GetString("str_error") || msgType == "Error")
                 return MessageType.Error;
             else
                 return MessageType.Unknown;
@@ -290,8 +295,10 @@ namespace Utility
 
         private void DoWriteToLog()
         {
-            while (!_bDispose)
+            while (true)
             {
+                // Read before draining, so entries queued before Dispose are written before the loop ends.
+                bool bDispose = _bDispose;
                 int logQueueCount = 0;
                 // Drains the queue before waiting again. A Set that arrives while draining leaves
                 // the event signaled, so no wake-up is lost.
@@ -312,13 +319,16 @@ namespace Utility
                         {
                             // The file is opened in append mode for each entry. An entry that
                             // fails to write is dropped.
-                            using (StreamWriter sw = new StreamWriter(_logFilePath, true))
+                            lock (_lockFile)
                             {
-                                sw.WriteLine(msgVM.TypeName);
-                                sw.WriteLine(msgVM.MsgTime.ToString("yyyy/MM/dd HH:mm:ss"));
-                                sw.WriteLine(msgVM.Message);
+                                using (StreamWriter sw = new StreamWriter(_logFilePath, true))
+                                {
+                                    sw.WriteLine(msgVM.TypeName);
+                                    sw.WriteLine(msgVM.MsgTime.ToString("yyyy/MM/dd HH:mm:ss"));
+                                    sw.WriteLine(msgVM.Message);
 
-                                sw.Flush();
+                                    sw.Flush();
+                                }
                             }
                         }
                         catch (Exception)
@@ -329,6 +339,8 @@ namespace Utility
                 }
                 while (logQueueCount != 0);
 
+                if (bDispose)
+                    break;
                 _eventWriteToLog.WaitOne();
             }
         }
