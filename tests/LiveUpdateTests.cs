@@ -15,6 +15,7 @@ namespace Tests
     public class LiveUpdateTests : IClassFixture<StubFixture>, IDisposable
     {
         private const string AppName = "EZ Connect";
+        private readonly string _root;
         private readonly string _folder;
         private readonly string _serverPatch;
         private readonly string _patch = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".exe");
@@ -23,12 +24,10 @@ namespace Tests
 
         public LiveUpdateTests(StubFixture fixture)
         {
-            // The update server setting DownloadVM reads, pointed at the stand-in.
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(DownloadVM.REG_KEY_PATH))
-            {
-                key.SetValue("RD_LiveUpdate_Server", "127.0.0.1:" + StubFixture.HttpPort + "/liveupdate");
-            }
-            _folder = Path.Combine(fixture.Root, "liveupdate");
+            // The update server setting DownloadVM reads, pointed at the stand-in (https, port 443).
+            Set_Update_Server("update.example/liveupdate");
+            _root = fixture.Root;
+            _folder = Path.Combine(_root, "liveupdate");
             string release = Path.Combine(_folder, AppName, "1.10.2.0");
             Directory.CreateDirectory(release);
             // Some KB of notes in Chinese: reading the answer, a read then stops short of the buffer before the end.
@@ -48,10 +47,7 @@ namespace Tests
         public async Task Update_check_gives_the_newest_release_and_its_patch_downloads_with_progress()
         {
             DownloadVM vm = new DownloadVM { AppName = AppName };
-            var info = new TaskCompletionSource<DownloadVMResult>(TaskCreationOptions.RunContinuationsAsynchronously);
-            vm.Event_Download_Info_Completed += (s, e) => info.TrySetResult(e.Result);
-            vm.DownloadUpdateInfo();
-            Assert.Equal(DownloadVMResult.Success, await Completion(info.Task));
+            Assert.Equal(DownloadVMResult.Success, await Update_Info(vm));
             Assert.Equal("1.10.2.0", vm.NewestVer);
             Assert.Equal("Faster drive mapping\n" + Notes + "\n", vm.NewestNote);
 
@@ -69,6 +65,31 @@ namespace Tests
             DownloadVM vm = new DownloadVM { AppName = AppName };
             vm.NewestLink = StubFixture.Site + "/liveupdate/EZ%20Connect/1.10.2.0/EZConnect_Setup.exe";
             Assert.Equal(DownloadVMResult.Fail, await Download_Patch(vm));
+        }
+
+        [Fact]
+        public async Task Update_info_that_is_no_JSON_completes_as_Fail()
+        {
+            // The setting pointed at a file of the NAS's that holds no update info.
+            File.WriteAllText(Path.Combine(_root, "update_app_win.json"), "not JSON");
+            Set_Update_Server("update.example/files");
+            Assert.Equal(DownloadVMResult.Fail, await Update_Info(new DownloadVM { AppName = AppName }));
+        }
+
+        private static void Set_Update_Server(string server)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(DownloadVM.REG_KEY_PATH))
+            {
+                key.SetValue("RD_LiveUpdate_Server", server);
+            }
+        }
+
+        private static async Task<DownloadVMResult> Update_Info(DownloadVM vm)
+        {
+            var info = new TaskCompletionSource<DownloadVMResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            vm.Event_Download_Info_Completed += (s, e) => info.TrySetResult(e.Result);
+            vm.DownloadUpdateInfo();
+            return await Completion(info.Task);
         }
 
         private async Task<DownloadVMResult> Download_Patch(DownloadVM vm)

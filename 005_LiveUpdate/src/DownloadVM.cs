@@ -150,7 +150,9 @@ namespace LiveUpdate
             char[] chrBuf = new char[1024];
             rx = _sr.Read(chrBuf, 0, 1024);
             _appUpdateJson += new string(chrBuf, 0, (int)rx);
-            Progress += (rx / _response.ContentLength) * 100;
+            // 沒有 Content-Length (-1) 時不計進度
+            if (_response.ContentLength > 0)
+              Progress += (rx / _response.ContentLength) * 100;
           } while (0 < rx);
 
           updateInfoResult.IsSuccess = true;
@@ -186,11 +188,11 @@ namespace LiveUpdate
         return;
       }
 
-      // 發生錯誤
-      UpdateInfoResult _ur = e.Result as UpdateInfoResult;
+      // 發生錯誤 (有 Error 時不能讀 Result)
+      UpdateInfoResult _ur = e.Error == null ? e.Result as UpdateInfoResult : null;
 
-      // 有Result卻不是Successful
-      if (e.Result != null && !_ur.IsSuccess)
+      // 沒有Result或不是Successful
+      if (_ur == null || !_ur.IsSuccess)
       {
         _event.Result = DownloadVMResult.Fail;
 
@@ -222,9 +224,8 @@ namespace LiveUpdate
       }
       catch (Exception ex)
       {
+        // 更新資訊格式錯誤：以失敗通知
         _event.Result = DownloadVMResult.Fail;
-
-        throw ex;
       }
 
       Event_Download_Info_Completed.Invoke(sender, _event);
@@ -275,9 +276,9 @@ namespace LiveUpdate
       {
         string value = (string)key.GetValue("RD_LiveUpdate_Server", null);
         if (value != null)
-          ret = string.Format("http://{0}/{1}", value, "update_app_win.json");
+          ret = string.Format("https://{0}/{1}", value, "update_app_win.json");
         else
-          ret = "http://update.example/update_app_win.json";
+          ret = "https://update.example/update_app_win.json";
       }
 
       key.Close();

@@ -1,8 +1,9 @@
 /// <summary>
 /// Stand-in for the LiveUpdate server (the host in HKCU\Software\DALTANIA\LiveUpdate, RD_LiveUpdate_Server,
-/// here 127.0.0.1:18080/liveupdate). Its releases are folders of its own: liveupdate/{app name}/{version}/ under
+/// here update.example/liveupdate, read over https). Its releases are folders of its own: liveupdate/{app name}/{version}/ under
 /// Stub.Root, holding the patch file and an optional release_note.txt (a note a line). update_app_win.json
-/// names, for each app, its highest version, that version's notes and the link to its patch; a patch that is
+/// names, for each app, its highest version, that version's notes and the link to its patch (on the scheme and
+/// host the list was asked on); a patch that is
 /// not there gives 404.
 /// </summary>
 static class LiveUpdateServer
@@ -13,7 +14,7 @@ static class LiveUpdateServer
 
     public static void Map(WebApplication app)
     {
-        app.MapGet("/liveupdate/update_app_win.json", () =>
+        app.MapGet("/liveupdate/update_app_win.json", (HttpRequest request) =>
         {
             var apps = new Dictionary<string, object>();
             if (Directory.Exists(Folder))
@@ -30,7 +31,7 @@ static class LiveUpdateServer
                     apps[name] = new Dictionary<string, object>
                     {
                         ["version"] = newest.v.ToString(),
-                        ["link"] = $"http://127.0.0.1:{Stub.HttpPort}/liveupdate/{Uri.EscapeDataString(name)}/{newest.v}/{Uri.EscapeDataString(patch)}",
+                        ["link"] = $"{request.Scheme}://{request.Host}/liveupdate/{Uri.EscapeDataString(name)}/{newest.v}/{Uri.EscapeDataString(patch)}",
                         ["release_note"] = File.Exists(notePath) ? File.ReadAllLines(notePath) : Array.Empty<string>()
                     };
                 }
