@@ -64,15 +64,16 @@ namespace EvviVio.AttachedProperties
         {
             PasswordBox passwordBox = sender as PasswordBox;
             // Unhooked while the box is written so the write does not come back through
-            // PasswordChanged. It is rehooked afterwards, leaving exactly one subscription even
-            // when Attach is false.
+            // PasswordChanged. It is rehooked afterwards only while Attach is true, leaving at most
+            // one subscription.
             passwordBox.PasswordChanged -= PasswordChanged;
 
             if (!(bool)GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }
-            passwordBox.PasswordChanged += PasswordChanged;
+            if (GetAttach(passwordBox))
+                passwordBox.PasswordChanged += PasswordChanged;
         }
 
         private static void Attach(DependencyObject sender,

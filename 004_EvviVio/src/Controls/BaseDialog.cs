@@ -61,7 +61,7 @@ namespace EvviVio.Controls
             this.Closing += On_Dialog_Closing;
         }
 
-        public static void SetFootBannerBrush(DependencyObject dp, bool value)
+        public static void SetFootBannerBrush(DependencyObject dp, SolidColorBrush value)
         {
             dp.SetValue(FootBannerBrushProperty, value);
         }

@@ -61,6 +61,8 @@ namespace EvviVio.Controls
             }
 
             SystemEvents.DisplaySettingsChanged += On_SystemEvents_DisplaySettingsChanged;
+            // The event is static: a closed window leaves it, so it is not kept alive by it.
+            this.Closed += (sender, e) => SystemEvents.DisplaySettingsChanged -= On_SystemEvents_DisplaySettingsChanged;
             this.Loaded += new RoutedEventHandler(On_SystemMenuWindow_Loaded);
             this.SizeChanged += new SizeChangedEventHandler(On_SystemMenuWindow_SizeChanged);
             SystemMenuItemCollection = new ObservableCollection<SystemMenuItemVM>();
@@ -122,10 +124,10 @@ namespace EvviVio.Controls
         {
             var workSize = SystemParameters.PrimaryScreenWidth;
             var workHeight = SystemParameters.PrimaryScreenHeight;
-            // The landscape size is restored first, then width is clamped before Left is moved, so
-            // Left stays at least 0 when the window fits. Example: screen 1280 wide, Left 1000 and
-            // Width 500 give Left 780.
-            if (workSize > workHeight)
+            // The landscape size is restored first, when one was recorded, then width is clamped
+            // before Left is moved, so Left stays at least 0 when the window fits. Example: screen
+            // 1280 wide, Left 1000 and Width 500 give Left 780.
+            if (workSize > workHeight && _atWideScreenWidth > 0)
             {
                 this.Width = _atWideScreenWidth;
                 this.Height = _atWideScreenHeight;

@@ -25,6 +25,7 @@ namespace EvviVio.MVVM.ViewModels
         private CommandBase _cancelCommand;
         private ButtonOptions _nDisableOptions;
         private ButtonOptions _nInvisibleOptions;
+        private StackPanel _buttonPanel;
         /// <summary>
         /// Resource keys for custom button titles, kept by option so buttons made by a later
         /// Build_Button_List call get them too.
@@ -204,12 +205,13 @@ namespace EvviVio.MVVM.ViewModels
 
         /// <summary>
         /// The key is stored first so later rebuilds use it too. Only the first button tagged with
-        /// the option changes, since a build makes at most one per option.
+        /// the option changes, since a build makes at most one per option. The buttons are those of
+        /// ButtonCollection, or of the panel when the view model was made with one.
         /// </summary>
         public void Set_Button_Title(ButtonOptions option, string resourcekey)
         {
             _dicBtnTitleKey[option] = resourcekey;
-            foreach (Button btn in ButtonCollection)
+            foreach (Button btn in (System.Collections.IEnumerable)ButtonCollection ?? _buttonPanel.Children)
             {
                 if (option == (ButtonOptions)btn.Tag)
                 {
@@ -265,6 +267,7 @@ namespace EvviVio.MVVM.ViewModels
         /// </summary>
         public void Build_Button_List(StackPanel buttonPanel, ButtonOptions options)
         {
+            _buttonPanel = buttonPanel;
             buttonPanel.Children.Clear();
             if (options.HasFlag(ButtonOptions.OK))
             {

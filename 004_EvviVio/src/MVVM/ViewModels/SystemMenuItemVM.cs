@@ -11,6 +11,7 @@ namespace EvviVio.MVVM.ViewModels
         public class ClickEventArgs : EventArgs
         {
             private int id;
+            public int ID { get { return id; } }
             public ClickEventArgs(int itemID)
             {
                 id = itemID;
@@ -34,7 +35,7 @@ namespace EvviVio.MVVM.ViewModels
             if (Event_MenuItem_Click != null)
             {
                 ClickEventArgs evt = new ClickEventArgs(ID);
-                Event_MenuItem_Click(null, evt);
+                Event_MenuItem_Click(this, evt);
             }
         }
     }
