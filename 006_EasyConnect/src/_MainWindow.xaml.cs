@@ -201,7 +201,7 @@ namespace  EasyConnect
     void On_MenuItem_Exit_Click( object sender, EventArgs e )
       {
       if ( _reconnectExit == true ||
-           this.IsLoaded == false )
+           _isWndLoaded == false )
         return;
 
       Boolean isAnyConnection = false;
@@ -227,10 +227,13 @@ namespace  EasyConnect
       if ( _winTray != null )
         _winTray.TrayIcon.Dispose();
 
+      //等待所有連線停止 (登出、解除磁碟對應) 後再結束程式
+      List<Task> stopTasks = new List<Task>();
       foreach ( ConnectionVM vm in this.Connections )
         {
-        Task.Factory.StartNew( () => { vm.StopConnect(); } );
+        stopTasks.Add( Task.Factory.StartNew( () => { vm.StopConnect(); } ) );
         }
+      Task.WaitAll( stopTasks.ToArray() );
 
       _reconnectExit = true;
       System.Windows.Application.Current.Shutdown();
@@ -415,13 +418,19 @@ namespace  EasyConnect
         if ( sender.ConnType == ConnectionVM.ConnTypes.ADM &&
              ( sender as AdmVM ).WowNeedReTryConnect == true )
           { //特例判斷，當係啟用 WOW 且允許再重試連線
-          _reconnectQueue.Enqueue( sender );
-          _reconnectStart = true;
+          lock ( _reconnectQueue )
+            {
+            _reconnectQueue.Enqueue( sender );
+            _reconnectStart = true;
+            }
           return;
           }
 
-        if ( _reconnectFailList.IndexOf( sender ) < 0 )
-          _reconnectFailList.Add( sender );
+        lock ( _reconnectFailList )
+          {
+          if ( _reconnectFailList.IndexOf( sender ) < 0 )
+            _reconnectFailList.Add( sender );
+          }
         }
       else
         {
@@ -432,21 +441,29 @@ namespace  EasyConnect
                                    sender.Status = ConnectionVM.ConnStatus.Connecting;
                                   
                                    //等待隨機時間
-                                   int randomMilliseconds = _random.Next( 0, 5001 );
+                                   int randomMilliseconds;
+                                   lock ( _random )
+                                     randomMilliseconds = _random.Next( 0, 5001 );
                                    SpinWait.SpinUntil( () => { return ( false ); }, randomMilliseconds ); 
 
                                    //設定狀態為等候連線
                                    sender.Status = ConnectionVM.ConnStatus.Waiting;
 
-                                   _reconnectQueue.Enqueue( sender );
-                                   _reconnectStart = true;
+                                   lock ( _reconnectQueue )
+                                     {
+                                     _reconnectQueue.Enqueue( sender );
+                                     _reconnectStart = true;
+                                     }
                                    }
                            ); 
           }
         else
           {
-          _reconnectQueue.Enqueue( sender );
-          _reconnectStart = true;
+          lock ( _reconnectQueue )
+            {
+            _reconnectQueue.Enqueue( sender );
+            _reconnectStart = true;
+            }
           }
         }
       }
@@ -529,7 +546,9 @@ namespace  EasyConnect
                                    break;
 
                                  //取出重新連線 ConnectionVM
-                                 ConnectionVM vm = _reconnectQueue.Dequeue();
+                                 ConnectionVM vm;
+                                 lock ( _reconnectQueue )
+                                   vm = _reconnectQueue.Dequeue();
                                  if ( vm != null )
                                    {
                                    vm.StopConnect();
@@ -537,8 +556,12 @@ namespace  EasyConnect
                                    }
 
                                  if ( _reconnectQueue.Count <= 0 )
-                                   {//檢查是否所有重連項目完成，進行確認 Flag
-                                   _reconnectStart = false;
+                                   {//檢查是否所有重連項目完成，進行確認 Flag (鎖定下再確認，以免剛加入的項目被略過)
+                                   lock ( _reconnectQueue )
+                                     {
+                                     if ( _reconnectQueue.Count <= 0 )
+                                       _reconnectStart = false;
+                                     }
 
                                    //檢查是否需要顯示連線中斷且無法連線的資訊
                                    SpinWait.SpinUntil(  () => { 
@@ -549,15 +572,18 @@ namespace  EasyConnect
                                    if ( _reconnectFailList.Count > 0 )
                                      {
                                      string tipText = string.Format( LanguageControl.GetString("str_wintray_reconnect_fail_tip") );
-                                     foreach ( ConnectionVM vmFail in _reconnectFailList )
+                                     lock ( _reconnectFailList )
                                        {
-                                       tipText = tipText + "\n" + vmFail.TitleName;
-                                       vmFail.ConnectionBreakCount = 0; 
+                                       foreach ( ConnectionVM vmFail in _reconnectFailList )
+                                         {
+                                         tipText = tipText + "\n" + vmFail.TitleName;
+                                         vmFail.ConnectionBreakCount = 0; 
+                                         }
+
+                                       Show_BalloonTip( tipText, System.Windows.Forms.ToolTipIcon.Error );
+
+                                       _reconnectFailList.Clear();
                                        }
-
-                                     Show_BalloonTip( tipText, System.Windows.Forms.ToolTipIcon.Error );
-
-                                     _reconnectFailList.Clear();
                                      }
                                    }
                                  }
@@ -857,7 +883,7 @@ namespace  EasyConnect
           string cname = "";
           name = "EZ Connect";
           ver = RegMethod.Get_Current_Version();
-          cname = CommFunction.Get_Window_ClassName( new WindowInteropHelper( this ).Handle ); //利用 ComAPI 取得 ClassName
+          cname = CommFunction.Get_Window_ClassName( new WindowInteropHelper( this ).EnsureHandle() ); //利用 ComAPI 取得 ClassName (自動啟動時視窗尚未顯示，先建立 Handle)
           
           if ( bActive == true )
             {

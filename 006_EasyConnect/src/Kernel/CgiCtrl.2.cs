@@ -46,8 +46,10 @@ namespace EasyConnect.Kernel
                         return (long)cgiret0.ErrorCode;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    //网络错误时返回其错误码
+                    return (long)new CGIResult(ex).ErrorCode;
                 }
             }
 

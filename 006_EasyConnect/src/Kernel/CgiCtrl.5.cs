@@ -18,6 +18,7 @@ namespace EasyConnect.Kernel
             string WebSite = "https://wow.orbweb.me/wow/";
 
             CGIResult resp = new CGIResult();
+            CGIResult failed = null;
 
             foreach (WowDeviceInfo device in info.DeviceList)
             {
@@ -32,6 +33,7 @@ namespace EasyConnect.Kernel
                 resp = base.Send_Request("PUT", url, body, "");
                 if (CGIErrorCode.SUCCESS != resp.ErrorCode)
                 {
+                    failed = failed ?? resp;
                     if (CGIErrorCode.HTTP_CLIENT_ERROR == resp.ErrorCode)
                     {
                         HttpResponseMessage info_json = resp.Information as HttpResponseMessage;
@@ -45,7 +47,7 @@ namespace EasyConnect.Kernel
                     }
                 }
             }
-            return (long)resp.ErrorCode;
+            return (long)(failed ?? resp).ErrorCode;
         }
 
         public long GetTreeList(string node, ref List<NasFileInfo> folderList)
@@ -60,7 +62,7 @@ namespace EasyConnect.Kernel
             }
             else
             {
-                Param += string.Format("&path={0}", node);
+                Param += string.Format("&path={0}", Uri.EscapeDataString(node));
             }
             CGIResult resp = base.Send_Request(base.WebSite, Parm, Param, (FileStream)null);
             if (CGIErrorCode.SUCCESS == resp.ErrorCode)

@@ -28,6 +28,7 @@ namespace EasyConnect.UI.Wizard
         List<TreeViewVM> _virList = new List<TreeViewVM>();
         const Int32 _animateEachScrollHeight = 16;
         System.Timers.Timer _animateTime = new System.Timers.Timer(1);
+        System.Timers.ElapsedEventHandler _animateHandler;
 
         DriveVM _vm;
         AdmVM _admVM;
@@ -113,6 +114,13 @@ namespace EasyConnect.UI.Wizard
             viewVM.IsSelected = true;
             if (!viewVM.IsExpanded) { return; }
             this.Cursor = Cursors.Wait;
+            //移除上次展开时加入的子孙项目，以免 _virList 的索引与树不符
+            _virList.RemoveAll(x =>
+            {
+                for (TreeViewVM p = x.Parent; p != null; p = p.Parent)
+                    if (p == viewVM) return true;
+                return false;
+            });
             viewVM.Children.Clear();
 
             try
@@ -139,7 +147,7 @@ namespace EasyConnect.UI.Wizard
             for (int count = 0; count < _virList.Count && selectedIndex != -1; count++)
             {
                 selectedIndex = (selectedIndex + 1) % _virList.Count;
-                String newString = _virList[selectedIndex].Name.Substring(0, e.Text.Length);
+                String newString = _virList[selectedIndex].Name.Substring(0, Math.Min(e.Text.Length, _virList[selectedIndex].Name.Length));
                 if (String.Compare(newString, e.Text, true) == 0)
                 {
                     AnimateScroll(selectedIndex);
@@ -293,7 +301,10 @@ namespace EasyConnect.UI.Wizard
             if (toIndex >= 0)
             {
                 ScrollViewer scrollViewer = this.TV_Tree.Template.FindName("_tv_scrollviewer_", this.TV_Tree) as ScrollViewer;
-                _animateTime.Elapsed += (sender, e) => this.On_AnimateTimeUp(sender, e, scrollViewer);
+                //计时器在线程池上触发：滚动与选中在 UI 线程上执行；每次只保留一个处理程序
+                _animateTime.Elapsed -= _animateHandler;
+                _animateHandler = (sender, e) => this.Dispatcher.Invoke((Action)(() => this.On_AnimateTimeUp(sender, e, scrollViewer)));
+                _animateTime.Elapsed += _animateHandler;
                 _animateValue = toIndex * _animateEachScrollHeight;
                 _animateTime.Enabled = true;
             }
@@ -327,7 +338,8 @@ namespace EasyConnect.UI.Wizard
                 }
                 else
                 {
-                    driveName = String.Format("{0}({1})", folderName, count).Substring(0, TXTBOX_DriveName.MaxLength);
+                    driveName = String.Format("{0}({1})", folderName, count);
+                    driveName = driveName.Substring(0, Math.Min(driveName.Length, TXTBOX_DriveName.MaxLength));
                 }
 
             }
