@@ -222,7 +222,7 @@ namespace LiveUpdate
           _event.Result = DownloadVMResult.Success;
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         // 更新資訊格式錯誤：以失敗通知
         _event.Result = DownloadVMResult.Fail;

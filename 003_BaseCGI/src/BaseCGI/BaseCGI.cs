@@ -643,14 +643,9 @@ namespace BaseCGI
                     int iStatusCode = (int)response.StatusCode;
                     if (iStatusCode >= 300 && iStatusCode <= 399)
                     {
-                        // A relative location is taken against this site; a redirect to this same site is not followed.
-                        Uri site = new Uri(strSite);
-                        Uri location = new Uri(site, response.Headers.Location);
-                        if (Uri.Compare(location, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
-                        {
-                            string strUrl = location.Scheme + "://" + location.Authority;
+                        string strUrl = Get_Redirect_Site(strSite, response.Headers.Location);
+                        if (strUrl != null)
                             return Login(strUrl, strUser, strPwd, twoStepAuth, strCode, isStay);
-                        }
                     }
                 }
             } else
@@ -689,15 +684,9 @@ namespace BaseCGI
 
                     if(iStatusCode >= 300 && iStatusCode <= 399)
                     {
-                        // A relative location is taken against this site; a redirect to this same site is not followed.
-                        Uri site = new Uri(strSite);
-                        Uri location = new Uri(site, response.Headers.Location);
-                        if (Uri.Compare(location, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
-                        {
-                            string strUrl = location.Scheme + "://" + location.Authority;
-
+                        string strUrl = Get_Redirect_Site(strSite, response.Headers.Location);
+                        if (strUrl != null)
                             return LoginByPassport(strUrl, strUser, passport);
-                        }
                     }
                     
                 }
@@ -768,6 +757,17 @@ namespace BaseCGI
 
         // Get Caller's Method Name
         [MethodImpl(MethodImplOptions.NoInlining)]
+        // The site a log-in redirect points to: a relative location is taken against this site, and a
+        // redirect to this same site gives null, so it is not followed.
+        private static string Get_Redirect_Site(string strSite, Uri location)
+        {
+            Uri site = new Uri(strSite);
+            Uri target = new Uri(site, location);
+            if (Uri.Compare(target, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
+                return null;
+            return target.Scheme + "://" + target.Authority;
+        }
+
         private String GetRequestMethod()
         {
             StackTrace st = new StackTrace();
