@@ -320,12 +320,12 @@ namespace EvviVio.MVVM.ViewModels
             btn.Margin = new Thickness(20, 0, 0, 0);
             // No Source is given, so both bindings resolve against the button's DataContext and
             // only work where that is this view model.
-            var b1 = new Binding {Path = new PropertyPath("ButtonDisableOptions"),Converter = new ButtnEnableStatusConverter(),
-                                  ConverterParameter = option};
-            btn.SetBinding(UIElement.IsEnabledProperty, b1);
-            var b2 = new Binding { Path = new PropertyPath("ButtonInvisibleOptions"), Converter = new ButtnVisibilityConverter(), 
-                                   ConverterParameter = option};
-            btn.SetBinding(UIElement.VisibilityProperty, b2);
+            var enableBinding = new Binding {Path = new PropertyPath("ButtonDisableOptions"),Converter = new ButtonEnableStatusConverter(),
+                                             ConverterParameter = option};
+            btn.SetBinding(UIElement.IsEnabledProperty, enableBinding);
+            var visibilityBinding = new Binding { Path = new PropertyPath("ButtonInvisibleOptions"), Converter = new ButtonVisibilityConverter(), 
+                                                  ConverterParameter = option};
+            btn.SetBinding(UIElement.VisibilityProperty, visibilityBinding);
             // The plain text set above stays the title unless a resource key was registered for
             // this option.
             if(_dicBtnTitleKey.ContainsKey(option))
@@ -377,7 +377,7 @@ namespace EvviVio.MVVM.ViewModels
         /// Example: with disable options OK, parameter OK gives false and parameter Cancel gives
         /// true.
         /// </summary>
-        public class ButtnEnableStatusConverter : IValueConverter
+        public class ButtonEnableStatusConverter : IValueConverter
         {
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
@@ -402,7 +402,7 @@ namespace EvviVio.MVVM.ViewModels
         /// Same test as above, mapped to Collapsed, so a hidden button takes no space in the
         /// layout.
         /// </summary>
-        public class ButtnVisibilityConverter : IValueConverter
+        public class ButtonVisibilityConverter : IValueConverter
         {
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
