@@ -284,14 +284,14 @@ namespace  EasyConnect
 
       double animationSeconds = 0.3;
 
-      Point pointRelease1     = FVB_Helper.TransformToAncestor( this ).Transform( new Point(0,0) );
-      Point pointButtonOffset = BTN_Help.TransformToAncestor( this ).Transform( new Point(0,0) );;
+      Point pointHelperOffset = FVB_Helper.TransformToAncestor( this ).Transform( new Point(0,0) );
+      Point pointButtonOffset = BTN_Help.TransformToAncestor( this ).Transform( new Point(0,0) );
 
       double oldWidth  = FVB_Helper.ActualWidth;
       double oldHeight = FVB_Helper.ActualHeight;
 
-      double finalX = pointButtonOffset.X + ( BTN_Help.ActualWidth - FVB_Helper.ActualWidth ) / 2.0 - pointRelease1.X;
-      double finalY = pointButtonOffset.Y + ( BTN_Help.ActualHeight - FVB_Helper.ActualHeight ) / 2.0  - pointRelease1.Y;
+      double finalX = pointButtonOffset.X + ( BTN_Help.ActualWidth - FVB_Helper.ActualWidth ) / 2.0 - pointHelperOffset.X;
+      double finalY = pointButtonOffset.Y + ( BTN_Help.ActualHeight - FVB_Helper.ActualHeight ) / 2.0  - pointHelperOffset.Y;
 
       TranslateTransform trans = new TranslateTransform();
       FVB_Helper.RenderTransform = trans;
@@ -331,7 +331,7 @@ namespace  EasyConnect
 
 
     #region "WPF User Control Event..."
-    bool On_ConnColle_CommandAction( string cmdKey, ConnectionCollection obj )
+    bool On_ConnColle_CommandAction( string cmdKey, ConnectionCollection collection )
       {
       switch ( cmdKey )
         {
@@ -341,7 +341,7 @@ namespace  EasyConnect
 
         case "CmdKey_CollectionChanged" :
           {
-          if ( obj.Count == 0 )
+          if ( collection.Count == 0 )
             this.UC_Welcome.Visibility = System.Windows.Visibility.Visible;
           else
             this.UC_Welcome.Visibility = System.Windows.Visibility.Hidden;
@@ -492,10 +492,9 @@ namespace  EasyConnect
         adm.Status = ConnectionVM.ConnStatus.Waiting;
 
         int      insertIndexOffset = 0;
-        AdmVM    admConn       = adm;
-        foreach ( DriveVM drive in admConn.GetDriveList() )
+        foreach ( DriveVM drive in adm.GetDriveList() )
           {
-          int insertIndex = Connections.IndexOf( admConn ) + ( ++insertIndexOffset );
+          int insertIndex = Connections.IndexOf( adm ) + ( ++insertIndexOffset );
           drive.Status = ConnectionVM.ConnStatus.Initialize;
           Connections.Insert( insertIndex, drive );
           drive.CommandAction = On_ConnVM_CommandAction;
@@ -751,7 +750,7 @@ namespace  EasyConnect
         else if ( vm.ConnType == ConnectionVM.ConnTypes.MapDrive )
           {
           DriveVM driveVm = vm as DriveVM;
-          AdmVM   admVm = GetParentVM( vm as DriveVM );
+          AdmVM   admVm = GetParentVM( driveVm );
           admVm.RemoveDrive( driveVm );
           RegMethod.RemoveDriveConnection( admVm, vm.TitleName );
           }
@@ -835,9 +834,9 @@ namespace  EasyConnect
 
     void ShowRunBackgroundTip()
       {
-      bool isTipForAddConn = RegMethod.GetRunBackgroundTipFlag();
+      bool isShowTip = RegMethod.GetRunBackgroundTipFlag();
 
-      if ( isTipForAddConn == true )
+      if ( isShowTip == true )
         {
         this.Show_BalloonTip( LanguageControl.GetString( "str_wintray_run_background_tip" ), System.Windows.Forms.ToolTipIcon.Info );
         RegMethod.SetRunBackgroundTipFlag( false );

@@ -115,8 +115,7 @@ namespace EasyConnect.ViewModel
         #region "Public Method..."
         /// <summary>
         /// Maps the folder to the drive letter through the Windows host: `net use` with SSHFS-Win's provider, whose
-        /// \\sshfs.r\user@host!port\path names a folder from the SFTP root. The mount is the host's work; no machine
-        /// here has it and no stand-in plays it, so this is not run by the tests.
+        /// \\sshfs.r\user@host!port\path names a folder from the SFTP root.
         /// </summary>
         public override bool StartConnect()
         {

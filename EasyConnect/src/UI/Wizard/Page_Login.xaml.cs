@@ -7,7 +7,6 @@ using System.Windows.Media;
 using ASTUIWidget.Wizards;
 using EasyConnect.ViewModel;
 using Utility;
-using Action = EasyConnect.UI.Wizard.WizardDataKey;
 
 namespace EasyConnect.UI.Wizard
 {
@@ -37,9 +36,9 @@ namespace EasyConnect.UI.Wizard
 		{
 			this.InitializeComponent();
 
-			_vm = WizardData[Action.NewVM] as AdmVM;
-			_cmdKey = WizardData[Action.CmdKey] as String;
-			_lsIDnUsername = WizardData[Action.IDnUsername] as List<String>;
+			_vm = WizardData[WizardDataKey.NewVM] as AdmVM;
+			_cmdKey = WizardData[WizardDataKey.CmdKey] as String;
+			_lsIDnUsername = WizardData[WizardDataKey.IDnUsername] as List<String>;
 
 			// Specify window title
 			this.Title = LanguageControl.GetString("str_login_title");
@@ -58,19 +57,19 @@ namespace EasyConnect.UI.Wizard
 		{
 			this.InitializeComponent();
 
-			WizardData[Action.CmdKey] = _cmdKey = cmdKey;
-			WizardData[Action.NewVM] = _driveVM = driveVM;
-			WizardData[Action.AdmVM] = _vm = admVM;
+			WizardData[WizardDataKey.CmdKey] = _cmdKey = cmdKey;
+			WizardData[WizardDataKey.NewVM] = _driveVM = driveVM;
+			WizardData[WizardDataKey.AdmVM] = _vm = admVM;
 
 			// Create temp var to store for cancelling
 			_tempVM = new AdmVM();
 
 			// Set Text & Visibility
-			if (cmdKey.Equals(Action.CmdKey_CreateDrive))
+			if (cmdKey.Equals(WizardDataKey.CmdKey_CreateDrive))
 			{
 				TXT_Title.Title = LanguageControl.GetString("str_addconn_drive");
 			}
-			else if (cmdKey.Equals(Action.CmdKey_Edit))
+			else if (cmdKey.Equals(WizardDataKey.CmdKey_Edit))
 			{
 				TXT_Title.Title = LanguageControl.GetString("str_edit_map_drive");
 				TxtBox_User.IsEnabled = false;				// disable modify username
@@ -148,11 +147,11 @@ namespace EasyConnect.UI.Wizard
 		public override bool On_Cancel()
 		{
 			// Adding logs out the session this page opened; editing restores the snapshot instead.
-			if (_cmdKey.Equals(Action.CmdKey_AddConnection_ADM))
+			if (_cmdKey.Equals(WizardDataKey.CmdKey_AddConnection_ADM))
 			{
 				_vm.LogoutADM();
 			}
-			else if (_cmdKey.Equals(Action.CmdKey_Edit))
+			else if (_cmdKey.Equals(WizardDataKey.CmdKey_Edit))
 			{
 				_vm.Username = _tempVM.Username;
 				_vm.Password = _tempVM.Password;
@@ -168,7 +167,7 @@ namespace EasyConnect.UI.Wizard
 		/// <returns></returns>
 		public override bool On_Previous()
 		{
-			if (_cmdKey.Equals(Action.CmdKey_AddConnection_ADM))
+			if (_cmdKey.Equals(WizardDataKey.CmdKey_AddConnection_ADM))
 			{
 				_vm.LogoutADM();
 			}
@@ -253,12 +252,12 @@ namespace EasyConnect.UI.Wizard
 			{
 				// Entries have the form "CloudID (username)", e.g. "srv1 (admin)"; comparison
 				// ignores case.
-				string tmp = string.Format("{0} ({1})", _vm.CloudID, TxtBox_User.Text);
+				string idnUsername = string.Format("{0} ({1})", _vm.CloudID, TxtBox_User.Text);
 				// On a match the loop breaks, so a later non-matching entry cannot clear the
 				// warning; each non-matching entry clears it. An empty list changes nothing.
 				foreach (var member in _lsIDnUsername)
 				{
-					if (string.Compare(tmp, member, true) == 0)
+					if (string.Compare(idnUsername, member, true) == 0)
 					{
 						ToolTip tip = new ToolTip { Content = LanguageControl.GetString("str_wizard_same_cloudid_and_username_warning") };
 						TxtBox_User.ToolTip = tip;

@@ -147,8 +147,8 @@ namespace EasyConnect.UI.Wizard
             for (int count = 0; count < _virList.Count && selectedIndex != -1; count++)
             {
                 selectedIndex = (selectedIndex + 1) % _virList.Count;
-                String newString = _virList[selectedIndex].Name.Substring(0, Math.Min(e.Text.Length, _virList[selectedIndex].Name.Length));
-                if (String.Compare(newString, e.Text, true) == 0)
+                String namePrefix = _virList[selectedIndex].Name.Substring(0, Math.Min(e.Text.Length, _virList[selectedIndex].Name.Length));
+                if (String.Compare(namePrefix, e.Text, true) == 0)
                 {
                     AnimateScroll(selectedIndex);
                     break;
@@ -303,7 +303,7 @@ namespace EasyConnect.UI.Wizard
                 ScrollViewer scrollViewer = this.TV_Tree.Template.FindName("_tv_scrollviewer_", this.TV_Tree) as ScrollViewer;
                 //计时器在线程池上触发：滚动与选中在 UI 线程上执行；每次只保留一个处理程序
                 _animateTime.Elapsed -= _animateHandler;
-                _animateHandler = (sender, e) => this.Dispatcher.Invoke((Action)(() => this.On_AnimateTimeUp(sender, e, scrollViewer)));
+                _animateHandler = (sender, e) => this.Dispatcher.Invoke(() => this.On_AnimateTimeUp(sender, e, scrollViewer));
                 _animateTime.Elapsed += _animateHandler;
                 _animateValue = toIndex * _animateEachScrollHeight;
                 _animateTime.Enabled = true;
@@ -312,8 +312,7 @@ namespace EasyConnect.UI.Wizard
 
         void FormatDriveName(String folderName, String cloudID)
         {
-            String driveName = "";
-            driveName = String.Format("{0} ({1})", folderName, cloudID);
+            String driveName = String.Format("{0} ({1})", folderName, cloudID);
             var list = _admVM.GetDriveList();
             Int32 count = 0;
             for (int i = 0; i < list.Count; i++)
