@@ -29,33 +29,33 @@ namespace LiveUpdate
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            bool er;
-            bool cr;
+            bool createdNew;
+            bool createdNewGlobal;
 
             string appName = "";
 
             for (int i = 0; i < e.Args.Count(); i++)
             {
-                if (e.Args[i].ToString() == "-name")
+                if (e.Args[i] == "-name")
                 {
-                    this.argName = e.Args[++i].ToString();
+                    this.argName = e.Args[++i];
                     appName = this.argName + "_LiveUpdate_{063BF263-D93E-45DF-B890-6C495201BB90}";
                 }
-                else if (e.Args[i].ToString() == "-ver")
+                else if (e.Args[i] == "-ver")
                 {
-                    this.argVer = e.Args[++i].ToString();
+                    this.argVer = e.Args[++i];
                 }
-                else if (e.Args[i].ToString() == "-active")
+                else if (e.Args[i] == "-active")
                 {
                     this.bActive = true;
                 }
-                else if (e.Args[i].ToString() == "-lang")
+                else if (e.Args[i] == "-lang")
                 {
-                    this.argLang = e.Args[++i].ToString();
+                    this.argLang = e.Args[++i];
                 }
-                else if (e.Args[i].ToString() == "-classname")
+                else if (e.Args[i] == "-classname")
                 {
-                    this.argClassName = e.Args[++i].ToString();
+                    this.argClassName = e.Args[++i];
                 }
             }
 
@@ -65,9 +65,9 @@ namespace LiveUpdate
                 return;
             }
 
-            _mutex = new Mutex(true, appName, out er);
-            _globalMutex = new Mutex(true, "Global\\" + appName, out cr);
-            if (!er || !cr)
+            _mutex = new Mutex(true, appName, out createdNew);
+            _globalMutex = new Mutex(true, "Global\\" + appName, out createdNewGlobal);
+            if (!createdNew || !createdNewGlobal)
             {
                 Shutdown();
                 return;

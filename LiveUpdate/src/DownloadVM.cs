@@ -158,7 +158,7 @@ namespace LiveUpdate
           updateInfoResult.IsSuccess = true;
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         updateInfoResult.IsSuccess = false;
       }
@@ -265,7 +265,7 @@ namespace LiveUpdate
 
     #endregion
 
-    #region Helperes
+    #region Helpers
 
     private string Get_Server_Path()
     {
@@ -286,16 +286,16 @@ namespace LiveUpdate
     }
 
 
-    private object TryGetValue(dynamic jasonData, string key, object defaultValue = null)
+    private object TryGetValue(dynamic jsonData, string key, object defaultValue = null)
     {
       object value = null;
 
       try
       {
-        value = jasonData[key];
+        value = jsonData[key];
         if (value == null) value = defaultValue;
       }
-      catch (Exception Ex)
+      catch (Exception)
       {
         return defaultValue;
       }
