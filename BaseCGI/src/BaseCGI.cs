@@ -31,7 +31,7 @@ namespace BaseCGI
         public bool IsAdmin { get; private set;}
         public string SID { get; private set;}
         public string Passport { get; set;}
-        public bool IsLogin { get { return !((null == this.SID)); } }
+        public bool IsLogin { get { return null != this.SID; } }
         
         public string ServerName { get; private set; }
         public string Username { get; private set; }
@@ -84,7 +84,7 @@ namespace BaseCGI
 
                 if (null != uploadFile)
                 {
-                    var content2 = new ProgressableStreamContent(uploadFile, token);
+                    var fileContent = new ProgressableStreamContent(uploadFile, token);
 
                     string filename = "";
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Path.GetFileName(uploadFile.Name));
@@ -92,20 +92,20 @@ namespace BaseCGI
                     {
                         filename += (char)c;
                     }
-                    content2.Headers.TryAddWithoutValidation("Content-Disposition", "form-data; name=\"file\"; filename=\"" + filename + "\"");
+                    fileContent.Headers.TryAddWithoutValidation("Content-Disposition", "form-data; name=\"file\"; filename=\"" + filename + "\"");
 
-                    content2.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                    fileContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
 
-                    content2.OnProgress += new ProgressableStreamContent.ProgressChangedMethod(On_Upload_Progress);
+                    fileContent.OnProgress += new ProgressableStreamContent.ProgressChangedMethod(On_Upload_Progress);
 
                     string boundary = "----DaltaniaCGI" + DateTime.Now.Ticks.ToString("x");
 
-                    var content3 = new MultipartFormDataContent(boundary);
-                    content3.Headers.Remove("Content-Type");
-                    content3.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
-                    content3.Add(content2);
+                    var multipartContent = new MultipartFormDataContent(boundary);
+                    multipartContent.Headers.Remove("Content-Type");
+                    multipartContent.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+                    multipartContent.Add(fileContent);
 
-                    content = content3;
+                    content = multipartContent;
                 }
                 else
                 {
@@ -315,7 +315,7 @@ namespace BaseCGI
             InitCancelTokenSource();
             string res = "";
             
-            using (WebClientWithResponse _client = new WebClientWithResponse())
+            using (WebClientWithResponse client = new WebClientWithResponse())
             {
                 string address = strPath + strRequest;
                 
@@ -328,7 +328,7 @@ namespace BaseCGI
                 {
                     // http://stackoverflow.com/questions/7286573/file-upload-exact-percentage-using-webclient
                     // Stream the data in rather than loading it all into memory
-                    using (Stream writeStream = _client.OpenWrite(address, "PUT"))
+                    using (Stream writeStream = client.OpenWrite(address, "PUT"))
                     {
                         int limitSize = 1024 * 1024; // 1 MB
                         int bufferLimit = limitSize > bufferSize ? bufferSize : limitSize;
@@ -372,7 +372,7 @@ namespace BaseCGI
                     return err;
                 }
 
-                byte[] result = _client.Response;
+                byte[] result = client.Response;
                 res = Encoding.UTF8.GetString(result, 0, result.Length);
                 
             }
@@ -389,7 +389,7 @@ namespace BaseCGI
             InitCancelTokenSource();
             string res = "";
 
-            using (WebClientWithResponse _client = new WebClientWithResponse())
+            using (WebClientWithResponse client = new WebClientWithResponse())
             {
                 string address = strPath + strRequest;
 
@@ -402,7 +402,7 @@ namespace BaseCGI
                 {
                     // http://stackoverflow.com/questions/7286573/file-upload-exact-percentage-using-webclient
                     // Stream the data in rather than loading it all into memory
-                    using (Stream writeStream = _client.OpenWrite(address, "PUT"))
+                    using (Stream writeStream = client.OpenWrite(address, "PUT"))
                     {
                         int limitSize = 1024 * 1024; // 1 MB
                         int bufferLimit = limitSize > bufferSize ? bufferSize : limitSize;
@@ -441,7 +441,7 @@ namespace BaseCGI
                     return err;
                 }
 
-                byte[] result = _client.Response;
+                byte[] result = client.Response;
                 res = Encoding.UTF8.GetString(result, 0, result.Length);
 
             }
@@ -493,12 +493,7 @@ namespace BaseCGI
         public CGIResult Send_UploadSmallFile_Request(string strPath, HttpClient client, FileStream uploadFile)
         {
             string sRet = null;
-            CancellationTokenSource cts = new CancellationTokenSource();
-            CancellationToken ct = cts.Token;
-
-            HttpContent content = null;
-            var content2 = new StreamContent(uploadFile);
-            content = content2;
+            HttpContent content = new StreamContent(uploadFile);
 
             HttpResponseMessage result = client.PutAsync(strPath, content).Result;
             if (result.IsSuccessStatusCode)
@@ -507,7 +502,7 @@ namespace BaseCGI
                 byte[] byteArray = task.Result;
                 sRet = Encoding.UTF8.GetString(byteArray, 0, byteArray.Length);
             }
-            return new CGIResult((string)sRet) { RequestUrl = strPath };
+            return new CGIResult(sRet) { RequestUrl = strPath };
         }
 
         public CGIResult Send_DownloadFile_Request(string strPath, string strRequest, string filePath, long offset, int bufferSize)
@@ -598,7 +593,7 @@ namespace BaseCGI
                 string address = strPath + strRequest;
                 Uri uri = new Uri(address);
 
-                var t = Task.Factory.StartNew(() =>
+                Task.Factory.StartNew(() =>
                 {
                     client.DownloadFileAsync(uri, downloadFile);
                 });
@@ -616,28 +611,28 @@ namespace BaseCGI
 
         public long Login(string strSite, string strUser, string strPwd, bool twoStepAuth = false, string strCode = "", bool isStay = false)
         {
-            string strPath2 = "/portal/apis/login.cgi?act=login";
+            string strAct = "/portal/apis/login.cgi?act=login";
             string strParam = string.Format("account={0}&password={1}&two-step-auth={2}&stay={3}", Uri.EscapeDataString(strUser), Uri.EscapeDataString(strPwd), twoStepAuth.ToString(), isStay.ToString());
 
             if (twoStepAuth == true && strCode != "")
                 strParam = strParam + string.Format("&verifycode={0}", strCode);
 
 
-            CGIResult obj = Send_Request(strSite, strPath2, strParam);
+            CGIResult ret = Send_Request(strSite, strAct, strParam);
 
-            if (CGIErrorCode.SUCCESS == obj.ErrorCode)
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 WebSite = strSite;
-                SID = obj.JsonData["sid"];
-                IsAdmin = Convert.ToBoolean(obj.JsonData["isAdminGroup"]);
-                ServerName = obj.JsonData["hostname"];
-                Username = Convert.ToString(TryGetValue(obj.JsonData, "account", strUser));
-                HostID = Convert.ToString(TryGetValue(obj.JsonData, "hostid", ""));
-                Passport = Convert.ToString(TryGetValue(obj.JsonData, "passport", ""));
+                SID = ret.JsonData["sid"];
+                IsAdmin = Convert.ToBoolean(ret.JsonData["isAdminGroup"]);
+                ServerName = ret.JsonData["hostname"];
+                Username = Convert.ToString(TryGetValue(ret.JsonData, "account", strUser));
+                HostID = Convert.ToString(TryGetValue(ret.JsonData, "hostid", ""));
+                Passport = Convert.ToString(TryGetValue(ret.JsonData, "passport", ""));
             }
-            else if (obj.ErrorCode == CGIErrorCode.HTTP_CLIENT_ERROR)
+            else if (ret.ErrorCode == CGIErrorCode.HTTP_CLIENT_ERROR)
             {
-                HttpResponseMessage response = obj.Information as HttpResponseMessage;                
+                HttpResponseMessage response = ret.Information as HttpResponseMessage;                
                 if (response != null)
                 {
                     int iStatusCode = (int)response.StatusCode;
@@ -654,30 +649,30 @@ namespace BaseCGI
                 IsAdmin = false;
             }
 
-            return (long)obj.ErrorCode;
+            return (long)ret.ErrorCode;
         }
 
         public long LoginByPassport(string strSite, string strUser, string passport)
         {
-            string strPath2 = "/portal/apis/login.cgi?act=login";
+            string strAct = "/portal/apis/login.cgi?act=login";
             bool twoStepAuth = false;
             string strParam = string.Format("account={0}&passport={1}&two-step-auth={2}", Uri.EscapeDataString(strUser), Uri.EscapeDataString(passport), twoStepAuth.ToString().ToLower());
 
-            CGIResult obj = Send_Request(strSite, strPath2, strParam);
+            CGIResult ret = Send_Request(strSite, strAct, strParam);
 
-            if (CGIErrorCode.SUCCESS == obj.ErrorCode)
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 WebSite = strSite;
-                SID = obj.JsonData["sid"];
-                IsAdmin = Convert.ToBoolean(obj.JsonData["isAdminGroup"]);
-                ServerName = obj.JsonData["hostname"];
-                Username = Convert.ToString(TryGetValue(obj.JsonData, "account", strUser));
-                HostID = Convert.ToString(TryGetValue(obj.JsonData, "hostid", ""));
+                SID = ret.JsonData["sid"];
+                IsAdmin = Convert.ToBoolean(ret.JsonData["isAdminGroup"]);
+                ServerName = ret.JsonData["hostname"];
+                Username = Convert.ToString(TryGetValue(ret.JsonData, "account", strUser));
+                HostID = Convert.ToString(TryGetValue(ret.JsonData, "hostid", ""));
                 Passport = passport;
             }
-            else if (obj.ErrorCode == CGIErrorCode.HTTP_CLIENT_ERROR)
+            else if (ret.ErrorCode == CGIErrorCode.HTTP_CLIENT_ERROR)
             {
-                HttpResponseMessage response = obj.Information as HttpResponseMessage;
+                HttpResponseMessage response = ret.Information as HttpResponseMessage;
                 if (response != null)
                 {
                     int iStatusCode = (int)response.StatusCode;
@@ -697,12 +692,12 @@ namespace BaseCGI
                 IsAdmin = false;
             }
 
-            return (long)obj.ErrorCode;
+            return (long)ret.ErrorCode;
         }
 
         public long Logout()
         {
-            string strPath2 = "/portal/apis/login.cgi?act=logout";
+            string strAct = "/portal/apis/login.cgi?act=logout";
             string strParam = string.Format("sid={0}", SID);
 
             if (SID == null)
@@ -711,22 +706,22 @@ namespace BaseCGI
             }
             
 
-            CGIResult obj = Send_Request(WebSite, strPath2, strParam);
-            if (CGIErrorCode.SUCCESS == obj.ErrorCode)
+            CGIResult ret = Send_Request(WebSite, strAct, strParam);
+            if (CGIErrorCode.SUCCESS == ret.ErrorCode)
             {
                 SID = null;
             }
 
-            return (long)obj.ErrorCode;
+            return (long)ret.ErrorCode;
         }
         
-        public object TryGetValue(dynamic jasonData, string key, object defaultValue = null)
+        public object TryGetValue(dynamic jsonData, string key, object defaultValue = null)
         {
             object v = null;
 
             try
             {
-                v = jasonData[key];
+                v = jsonData[key];
 
                 if (v == null)
                 {
@@ -755,8 +750,6 @@ namespace BaseCGI
             return sslPolicyErrors == SslPolicyErrors.None;
         }
 
-        // Get Caller's Method Name
-        [MethodImpl(MethodImplOptions.NoInlining)]
         // The site a log-in redirect points to: a relative location is taken against this site, and a
         // redirect to this same site gives null, so it is not followed.
         private static string Get_Redirect_Site(string strSite, Uri location)
@@ -768,6 +761,8 @@ namespace BaseCGI
             return target.Scheme + "://" + target.Authority;
         }
 
+        // Get Caller's Method Name
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private String GetRequestMethod()
         {
             StackTrace st = new StackTrace();

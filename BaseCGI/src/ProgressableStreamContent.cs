@@ -37,10 +37,9 @@ namespace BaseCGI
                         stream.Write(buffer, 0, read);
                         totalSent += read;
                         if (OnProgress != null)
-                            OnProgress(((double)totalSent) / _content.Length * 100);
+                            OnProgress(totalSent / _content.Length * 100);
                     }
                 }
-                return;
             }, _cancelToken);
         }
 

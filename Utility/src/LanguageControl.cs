@@ -154,18 +154,18 @@ namespace Utility
         {               
             // CreateSubKey opens the key if it exists, so the "lang" value is overwritten in
             // place.
-            using (RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath))
+            using (RegistryKey currentUserKey = Registry.CurrentUser.CreateSubKey(_regPath))
             {
-                lm_current_user.SetValue("lang", str);
+                currentUserKey.SetValue("lang", str);
             }
         }
 
         private string GetRegLang()
         {
             string lang;
-            using (RegistryKey lm_current_user = Registry.CurrentUser.CreateSubKey(_regPath))
+            using (RegistryKey currentUserKey = Registry.CurrentUser.CreateSubKey(_regPath))
             {
-                lang = (string)lm_current_user.GetValue("lang");
+                lang = (string)currentUserKey.GetValue("lang");
             }
             return lang;
         }

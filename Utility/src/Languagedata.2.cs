@@ -28,9 +28,9 @@ namespace Utility
                 return;
             }
             int bracketindex = cultinfo.NativeName.IndexOf('(');
-            var uppername = bracketindex >= 0 ? cultinfo.NativeName.Substring(0, bracketindex) : cultinfo.NativeName;
-            TextInfo tinfo = new CultureInfo("en-US", false).TextInfo;
-            displayname = tinfo.ToTitleCase(uppername);
+            var nativeName = bracketindex >= 0 ? cultinfo.NativeName.Substring(0, bracketindex) : cultinfo.NativeName;
+            TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
+            displayname = textInfo.ToTitleCase(nativeName);
         }
 
         public override string ToString()
