@@ -10,19 +10,19 @@ internal partial class Module1
 
 	[DllImport("ws2_32.dll", SetLastError=true)]
     [SuppressUnmanagedCodeSecurity]
-	internal extern static ushort ntohs(ushort p0);
+	internal extern static ushort ntohs(ushort netshort);
 
 	[DllImport("ws2_32.dll", SetLastError=true)]
     [SuppressUnmanagedCodeSecurity]
-	internal extern static ushort htons(ushort p0);
+	internal extern static ushort htons(ushort hostshort);
 
 	[DllImport("ws2_32.dll", SetLastError=true)]
     [SuppressUnmanagedCodeSecurity]
-	internal extern static uint ntohl(uint p0);
+	internal extern static uint ntohl(uint netlong);
 
 	[DllImport("ws2_32.dll", SetLastError=true)]
     [SuppressUnmanagedCodeSecurity]
-	internal extern static uint htonl(uint p0);
+	internal extern static uint htonl(uint hostlong);
 
 	/// <summary>
 	/// Overwrites *num: a nonzero pack converts host to network order before sending, and zero

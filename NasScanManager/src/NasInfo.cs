@@ -118,16 +118,16 @@ namespace NasScanManager
         private IPAddress Get_Network_Address(IPAddress address, IPAddress subnetMask)
         {
             int i;
-            byte[] ipAdressBytes = address.GetAddressBytes();
+            byte[] ipAddressBytes = address.GetAddressBytes();
             byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
+            byte[] networkAddress = new byte[ipAddressBytes.Length];
 
-            for (i = 0; i < broadcastAddress.Length; i++)
+            for (i = 0; i < networkAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(subnetMaskBytes[i] & (ipAdressBytes[i]));
+                networkAddress[i] = (byte)(subnetMaskBytes[i] & (ipAddressBytes[i]));
             }
 
-            return new IPAddress(broadcastAddress);
+            return new IPAddress(networkAddress);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace NasScanManager
         {
             int i;
             UnicastIPAddressInformation localInfo;
-            bool bIsSametNet = false;
+            bool bIsSameNet = false;
             for (i = 0; i < localIPList.Count; i++)
             {
                 localInfo = localIPList[i];
@@ -145,11 +145,11 @@ namespace NasScanManager
                 IPAddress network2 = Get_Network_Address(address2, localInfo.IPv4Mask);
                 if (network1.Equals(network2))
                 {
-                    bIsSametNet = true;
+                    bIsSameNet = true;
                     break;
                 }
             }
-            return bIsSametNet;
+            return bIsSameNet;
         }
 
         /// <summary>

@@ -28,22 +28,22 @@ namespace NasScanManager
         /// <summary>
         /// 內部觸發事件
         /// </summary>
-        protected void raise_Event_Server_Found(object value0, ScanEventArgs value1)
+        protected void raise_Event_Server_Found(object sender, ScanEventArgs e)
         {
             if (null != Event_Server_Found)
             {
-                Event_Server_Found(value0, value1);
+                Event_Server_Found(sender, e);
             }
         }
 
         /// <summary>
         /// 內部觸發事件
         /// </summary>
-        protected void raise_Event_Scan_Completed(object value0, ScanEventArgs value1)
+        protected void raise_Event_Scan_Completed(object sender, ScanEventArgs e)
         {
             if (null != Event_Scan_Completed)
             {
-                Event_Scan_Completed(value0, value1);
+                Event_Scan_Completed(sender, e);
             }
         }
 
@@ -54,7 +54,7 @@ namespace NasScanManager
         {
             get
             {
-                return (null != _threadMonitor) && true;
+                return null != _threadMonitor;
             }
         }
 

@@ -32,9 +32,9 @@ namespace EasyConnect.Kernel
 
             postdata += string.Format("&port_list={0}", strPortList);
             BaseCGI.CGIResult result = Send_Request(this.WebSite, url, postdata, null);
-            long res = (int)BaseCGI.CGIErrorCode.SUCCESS;
-            if (result.ErrorCode != 0){
-                res = (int)result.ErrorCode;
+            long res = (long)BaseCGI.CGIErrorCode.SUCCESS;
+            if (result.ErrorCode != BaseCGI.CGIErrorCode.SUCCESS){
+                res = (long)result.ErrorCode;
             }
             return res;
         }

@@ -42,8 +42,7 @@ namespace EasyConnect.Kernel
                     //添加http请求失败的错误判断
                     else
                     {
-                        var cgiret0 = new CGIResult(response);
-                        return (long)cgiret0.ErrorCode;
+                        return (long)new CGIResult(response).ErrorCode;
                     }
                 }
                 catch (Exception ex)

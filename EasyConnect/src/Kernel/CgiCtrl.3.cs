@@ -37,7 +37,7 @@ namespace EasyConnect.Kernel
             listPostArgs.Add(new KeyValuePair<string, string>("username", strUser));
             listPostArgs.Add(new KeyValuePair<string, string>("password", strPwd));
 
-            FormUrlEncodedContent formUrlEncodedContent = new FormUrlEncodedContent(listPostArgs); ;
+            FormUrlEncodedContent formUrlEncodedContent = new FormUrlEncodedContent(listPostArgs);
             CGIResult ret = this.Send_Request("POST", strPath, formUrlEncodedContent,"");
             
 

@@ -20,10 +20,10 @@ namespace EasyConnect.Kernel
             var byte_auth = System.Text.Encoding.UTF8.GetBytes(info.User + ":" + info.Token);
             var str_auth = Convert.ToBase64String(byte_auth);
 
-            CGIResult cgi_retult = Send_Request("GET", url, null, str_auth);
-            if (CGIErrorCode.SUCCESS == cgi_retult.ErrorCode)
+            CGIResult cgi_result = Send_Request("GET", url, null, str_auth);
+            if (CGIErrorCode.SUCCESS == cgi_result.ErrorCode)
             {
-                var device_list = TryGetValue(cgi_retult.JsonData, "devices");
+                var device_list = TryGetValue(cgi_result.JsonData, "devices");
 
                 for (int i = 0; i < device_list.Count; ++i)
                 {
@@ -57,7 +57,7 @@ namespace EasyConnect.Kernel
                 }
             }
 
-            return (long)cgi_retult.ErrorCode;
+            return (long)cgi_result.ErrorCode;
         }
     }
 }

@@ -15,15 +15,13 @@ namespace EasyConnect.Kernel
     {
         public long WakeupWowDevice(WowInfo info)
         {
-            string WebSite = "https://wow.orbweb.me/wow/";
+            string url = "https://wow.orbweb.me/wow/";
 
             CGIResult resp = new CGIResult();
             CGIResult failed = null;
 
             foreach (WowDeviceInfo device in info.DeviceList)
             {
-                string url = WebSite;
-
                 string alive = device.WOW_Alive;
                 string pattern =  device.WOW_Pattern;
                 string jstring = "{ " + "\"ka\" : \"" + alive + "\", " + "\"wup\" : \"" + pattern + "\" }";
@@ -36,8 +34,8 @@ namespace EasyConnect.Kernel
                     failed = failed ?? resp;
                     if (CGIErrorCode.HTTP_CLIENT_ERROR == resp.ErrorCode)
                     {
-                        HttpResponseMessage info_json = resp.Information as HttpResponseMessage;
-                        switch (info_json.StatusCode)
+                        HttpResponseMessage response = resp.Information as HttpResponseMessage;
+                        switch (response.StatusCode)
                         {
                             case HttpStatusCode.BadRequest:
                                 break;
@@ -52,7 +50,7 @@ namespace EasyConnect.Kernel
 
         public long GetTreeList(string node, ref List<NasFileInfo> folderList)
         {
-            string Parm = "/portal/apis/fileExplorer/fileExplorer.cgi?act=file_list";
+            string url = "/portal/apis/fileExplorer/fileExplorer.cgi?act=file_list";
             string Param = string.Format("sid={0}", base.SID);
 
             if (node == "")
@@ -64,7 +62,7 @@ namespace EasyConnect.Kernel
             {
                 Param += string.Format("&path={0}", Uri.EscapeDataString(node));
             }
-            CGIResult resp = base.Send_Request(base.WebSite, Parm, Param, (FileStream)null);
+            CGIResult resp = base.Send_Request(base.WebSite, url, Param, null);
             if (CGIErrorCode.SUCCESS == resp.ErrorCode)
             {
                 folderList.Clear();

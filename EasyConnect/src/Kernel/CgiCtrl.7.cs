@@ -24,13 +24,13 @@ namespace EasyConnect.Kernel
                     int idx = 0;
                     while (idx < instanceList.Count)
                     {
-                        EzRouterPortForwardInfo st = new EzRouterPortForwardInfo();
-                        st.tag = Convert.ToString(TryGetValue(instanceList[idx], "tag", ""));
-                        st.desc = Convert.ToString(TryGetValue(instanceList[idx], "desc", ""));
-                        st.portText = Convert.ToString(TryGetValue(instanceList[idx], "port", ""));
-                        if(false == Int32.TryParse(st.portText, out st.port)) //不是数字，是区间段
+                        EzRouterPortForwardInfo portInfo = new EzRouterPortForwardInfo();
+                        portInfo.tag = Convert.ToString(TryGetValue(instanceList[idx], "tag", ""));
+                        portInfo.desc = Convert.ToString(TryGetValue(instanceList[idx], "desc", ""));
+                        portInfo.portText = Convert.ToString(TryGetValue(instanceList[idx], "port", ""));
+                        if(false == Int32.TryParse(portInfo.portText, out portInfo.port)) //不是数字，是区间段
                         {
-                            string[] ports = st.portText.Split('-');
+                            string[] ports = portInfo.portText.Split('-');
                             int beginPort;
                             int endPort;
                             if (ports.Length >= 2
@@ -41,16 +41,16 @@ namespace EasyConnect.Kernel
                             {
                                 for(int portVal = beginPort; portVal <= endPort; portVal++)
                                 {
-                                    st.ports.Add(portVal);
+                                    portInfo.ports.Add(portVal);
                                 }
                             }
                             
                         }
-                        st.tcp = Convert.ToInt32(TryGetValue(instanceList[idx], "tcp", 0));
-                        st.forward = Convert.ToInt32(TryGetValue(instanceList[idx], "forward", 0));
-                        st.editable = Convert.ToBoolean(TryGetValue(instanceList[idx], "editable", false));
+                        portInfo.tcp = Convert.ToInt32(TryGetValue(instanceList[idx], "tcp", 0));
+                        portInfo.forward = Convert.ToInt32(TryGetValue(instanceList[idx], "forward", 0));
+                        portInfo.editable = Convert.ToBoolean(TryGetValue(instanceList[idx], "editable", false));
 
-                        lsPorts.Add(st);
+                        lsPorts.Add(portInfo);
 
                         idx++;
                     }

@@ -92,9 +92,7 @@ namespace EasyConnect.Kernel
 
         public override string ToString()
         {
-            var jsonStr = new JavaScriptSerializer().Serialize(this);
-
-            return jsonStr;
+            return new JavaScriptSerializer().Serialize(this);
         }
     }
 }
