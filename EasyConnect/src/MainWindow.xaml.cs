@@ -418,11 +418,7 @@ namespace  EasyConnect
         if ( sender.ConnType == ConnectionVM.ConnTypes.ADM &&
              ( sender as AdmVM ).WowNeedReTryConnect == true )
           { //特例判斷，當係啟用 WOW 且允許再重試連線
-          lock ( _reconnectQueue )
-            {
-            _reconnectQueue.Enqueue( sender );
-            _reconnectStart = true;
-            }
+          Enqueue_Reconnect( sender );
           return;
           }
 
@@ -449,22 +445,26 @@ namespace  EasyConnect
                                    //設定狀態為等候連線
                                    sender.Status = ConnectionVM.ConnStatus.Waiting;
 
-                                   lock ( _reconnectQueue )
-                                     {
-                                     _reconnectQueue.Enqueue( sender );
-                                     _reconnectStart = true;
-                                     }
+                                   Enqueue_Reconnect( sender );
                                    }
                            ); 
           }
         else
           {
-          lock ( _reconnectQueue )
-            {
-            _reconnectQueue.Enqueue( sender );
-            _reconnectStart = true;
-            }
+          Enqueue_Reconnect( sender );
           }
+        }
+      }
+
+    /// <summary>
+    /// 加入重新連線佇列並啟動重連 (鎖定下進行，與重連執行緒的取出及 Flag 確認一致)
+    /// </summary>
+    void Enqueue_Reconnect( ConnectionVM vm )
+      {
+      lock ( _reconnectQueue )
+        {
+        _reconnectQueue.Enqueue( vm );
+        _reconnectStart = true;
         }
       }
 
